@@ -570,6 +570,10 @@ namespace TalviDex
 			{
 				Game.Console.Print("ControllerParsing: Keyboard button not recognised, " + potentialKey + ", NOT VALID!");
 			}
+			catch (ArgumentException)
+			{
+				Game.Console.Print("ControllerParsing: Keyboard button not recognised, " + potentialKey + ", NOT VALID!");
+			}
 	
 			
 			return key;
