@@ -299,7 +299,8 @@ namespace GTA
                 case "wait":
                     for (int ms = int.Parse(words[1]); ms > 0; ms--)
                     {
-                        Timer.all.ToList().ForEach(t => t.Step());
+                        for (int i = 0; i < Timer.all.Count; i++)
+                            Timer.all[i].Step();
                         scripts.ForEach(s => s.Step());
                     }
                     break;
