@@ -395,8 +395,8 @@ namespace TalviDex
 		    private void RemoveDeadPeds_TimerTick(object sender, EventArgs e)
 		    {
 			    // Only the most recently added ped is checked. If it is gone, or more than 100
-			    // units from the player, the whole list is cleared. Any ped cleared this way that
-			    // still matches the damage test can be counted again.
+			    // units from the player, the peds that are no longer in the world are dropped from
+			    // the list. Bodies that remain stay in it, so they are not counted again.
 			    if(listOfPeds.Count > 0)
 			    {
 				    Ped ped = listOfPeds[(listOfPeds.Count - 1)];
@@ -404,12 +404,12 @@ namespace TalviDex
 				    {
 					    if(ped.Position.DistanceTo(Player.Character.Position) > 100)
 					    {
-						    listOfPeds.Clear();
+						    listOfPeds.RemoveAll(p => p == null || !p.Exists());
 						    return;
 					    }
 				    }
 				    else{
-					    listOfPeds.Clear();
+					    listOfPeds.RemoveAll(p => p == null || !p.Exists());
 				    }
 			    }
 		    }

@@ -116,10 +116,9 @@ public sealed class RoadKillTests : IDisposable
     }
 
     [Fact]
-    public void CountedPedsAreForgottenOnceTheLastIsOver100UnitsAway()
+    public void CountedPedsAreNotCountedAgainOnceTheLastIsOver100UnitsAway()
     {
-        Assert.Contains("\"Road Kill: 2\"", Start(false, "drive", "runover 1", "walk 101", "wait 15000", "key NumPad0", "draw"));
-        Assert.Contains("\"Road Kill: 1\"", Start(false, "drive", "runover 1", "walk 99", "wait 15000", "key NumPad0", "draw"));
+        Assert.Contains("\"Road Kill: 2\"", Start(false, "drive", "runover 2", "walk 101", "wait 15000", "key NumPad0", "draw"));
     }
 
     [Fact]
