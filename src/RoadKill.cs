@@ -44,7 +44,7 @@ namespace TalviDex
             StringBuilder temp = new StringBuilder(255);
             // At most 254 characters are read, and longer values are cut off. A missing key or
             // section gives an empty string.
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
             return temp.ToString();
         }
 
@@ -581,10 +581,7 @@ namespace TalviDex
 		
 		public string[] CheckForButtonCombo(string potentialCombo)
 		{
-			string temp = potentialCombo;
-			string[] tempArray = temp.Split(',');
-			
-			return tempArray;
+			return potentialCombo.Split(',');
 		}
 		
 	}
@@ -648,8 +645,6 @@ namespace TalviDex
                  
                 default:
                     Game.Console.Print("X360Pad : Port " + portToConnect.ToString() + " is not Connected");
-                    // This changes only the parameter, and connectedPort is already -1.
-                    portToConnect = -1;
                     break;
 			}		
 		}
