@@ -338,14 +338,14 @@ namespace TalviDex
                                 // tempPedsDead is sampled once per burst, before the increment.
                                 // killCount therefore counts kills since the burst began, so the
                                 // first kill gives 1 and leaves the multiplier alone.
-                                long killCount = (pedsDead - tempPedsDead);
-                                if (killCount <= 5 && (killCount) >= 2)
+                                long killCount = pedsDead - tempPedsDead;
+                                if (killCount <= 5 && killCount >= 2)
                                 {
                                     // The value here is killCount minus 2, so cases 0 to 3 cover 2
                                     // to 5 kills in one burst. The second kill adds 1, the third
                                     // 2, the fourth 3 and the fifth 4. With a multiplier of 1,
                                     // five quick kills reach 1+1+2+3+4 = 11.
-                                    switch (pedsDead - tempPedsDead - 2)
+                                    switch (killCount - 2)
                                     {
                                         case 0:
                                             multiplier += 1;
@@ -373,7 +373,7 @@ namespace TalviDex
                                 // Every path that raises the multiplier also restarts the 2 second
                                 // decay timer, so the multiplier only starts to fall once kills
                                 // stop coming.
-                                if ((pedsDead - tempPedsDead) > 5)
+                                if (killCount > 5)
                                 {
                                     multiplier += 4;
                                     this.timerResetDecrementMultiplier.Stop();
