@@ -62,7 +62,7 @@ namespace TalviDex
         private Microsoft.Xna.Framework.Input.Buttons[] displayButtonArr;
 
         private long pedsDead;
-        private long tempPedsDead;
+        private long pedsDeadAtBurstStart;
         private long score;
         private GTA.Timer timerToClearPedsList;
         private GTA.Timer timerToFadeHUD;
@@ -113,9 +113,9 @@ namespace TalviDex
 
             // The settings file is read from the folder that holds this script's file.
             int lastSlashIndex = Filename.LastIndexOf("\\");
-            String removedFileName = Filename.Remove(lastSlashIndex);
+            String scriptFolder = Filename.Remove(lastSlashIndex);
 
-            IniFile settingsFile = new IniFile(removedFileName + "\\RoadKillSettings.ini");
+            IniFile settingsFile = new IniFile(scriptFolder + "\\RoadKillSettings.ini");
             ControllerParser parseController = new ControllerParser();
 
             // Button mapping is built only if a pad is on port 1 at startup. Otherwise
@@ -326,7 +326,7 @@ namespace TalviDex
                                     canSample = true;
                                 if (canSample == true && hasSampled == false)
                                 {
-                                    tempPedsDead = pedsDead;
+                                    pedsDeadAtBurstStart = pedsDead;
                                     hasSampled = true;
                                 }
 
@@ -335,10 +335,10 @@ namespace TalviDex
 
                                 pedsDead++;
 
-                                // tempPedsDead is sampled once per burst, before the increment.
+                                // pedsDeadAtBurstStart is sampled once per burst, before the increment.
                                 // killCount therefore counts kills since the burst began, so the
                                 // first kill gives 1 and leaves the multiplier alone.
-                                long killCount = pedsDead - tempPedsDead;
+                                long killCount = pedsDead - pedsDeadAtBurstStart;
                                 if (killCount <= 5 && killCount >= 2)
                                 {
                                     // The value here is killCount minus 2, so cases 0 to 3 cover 2
